@@ -1,21 +1,16 @@
-// Stand-in for the Windows calls that MyCerts makes into CRYPT32.dll and kernel32.dll, for machines
-// without Windows. The local machine's system stores are folders under the folder named by the
-// environment variable CERT_STORES: the store "My" is $CERT_STORES/My, and each file in it that
-// parses as a DER certificate is one certificate of the store, in file-name order. A store is a
-// NULL-terminated array of its certificates; a certificate's handle is an OpenSSL X509*.
+// Stand-in for the Windows calls that MyCerts makes into CRYPT32.dll and kernel32.dll, off Windows.
+// The store "My" is the folder $CERT_STORES/My; each file in it that parses as a DER certificate is
+// one of its certificates, in file-name order. A store is a NULL-terminated array of OpenSSL X509*.
 #include <dirent.h>
 #include <errno.h>
-#include <limits.h>
-#include <stdio.h>
 #include <stdlib.h>
 #include <openssl/x509.h>
 
 X509 **CertOpenStore(int storeProvider, int encodingType, int hcryptProv, int flags, const unsigned short *pvPara)
 {
     const char *root = getenv("CERT_STORES");
-    char path[PATH_MAX], file[PATH_MAX];
+    char path[4096], file[8192];
     struct dirent **names;
-    X509 **store;
     int len, n, count = 0;
 
     if (root == NULL)
@@ -23,34 +18,29 @@ X509 **CertOpenStore(int storeProvider, int encodingType, int hcryptProv, int fl
         errno = ENOENT;
         return NULL;
     }
-    // pvPara is UTF-16; store names are plain ASCII, so each unit is one character.
+    // pvPara is UTF-16; store names are ASCII, one unit a character.
     len = snprintf(path, sizeof path, "%s/", root);
-    while (*pvPara != 0 && len < PATH_MAX - 1)
+    while (*pvPara != 0 && len < sizeof path - 1)
     {
         path[len++] = (char)*pvPara++;
     }
     path[len] = 0;
-    // alphasort gives file-name order, so that runs repeat.
     n = scandir(path, &names, NULL, alphasort);
     if (n < 0)
     {
         return NULL;
     }
-    store = calloc(n + 1, sizeof *store);
+    X509 **store = calloc(n + 1, sizeof *store);
     for (int i = 0; i < n; i++)
     {
         snprintf(file, sizeof file, "%s/%s", path, names[i]->d_name);
-        FILE *f = fopen(file, "rb");
-        if (f != NULL)
+        BIO *bio = BIO_new_file(file, "rb");
+        // A file that doesn't parse as a DER certificate is passed over.
+        if ((store[count] = d2i_X509_bio(bio, NULL)) != NULL)
         {
-            // A file that doesn't parse as a DER certificate is not a certificate.
-            X509 *cert = d2i_X509_fp(f, NULL);
-            if (cert != NULL)
-            {
-                store[count++] = cert;
-            }
-            fclose(f);
+            count++;
         }
+        BIO_free(bio);
         free(names[i]);
     }
     free(names);

@@ -7,40 +7,41 @@ using Xunit;
 
 namespace Print2PDF
 {
-    // These tests share the process's CERT_STORES, so they stay in one class, which xunit runs
-    // one test at a time.
+    // These tests share the process's CERT_STORES, so they stay in one class, run one at a time.
     public class InitTests
     {
         // Environment.SetEnvironmentVariable does not reach the native getenv on Linux.
         [DllImport("libc")]
         private static extern int setenv(string name, string value, int overwrite);
 
-        // Points CERT_STORES at a fresh folder whose "My" store holds a new certificate for each name.
-        private static X509Certificate2[] MakeStore(params string[] names)
+        // Points CERT_STORES at a new folder whose "My" holds two new certificates: theta, then alpha
+        // (first in name order).
+        private static byte[][] MakeStore()
         {
             string root = Directory.CreateTempSubdirectory().FullName;
-            X509Certificate2[] made = new X509Certificate2[names.Length];
+            string[] names = { "theta", "alpha" };
+            byte[][] made = new byte[2][];
 
-            Directory.CreateDirectory(Path.Combine(root, "My"));
-            for (int i = 0; i < names.Length; i++)
-            {
-                CertificateRequest request = new CertificateRequest("CN=" + names[i], ECDsa.Create(), HashAlgorithmName.SHA256);
-                made[i] = request.CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now.AddDays(1));
-                File.WriteAllBytes(Path.Combine(root, "My", names[i] + ".cer"), made[i].RawData);
-            }
             setenv("CERT_STORES", root, 1);
+            Directory.CreateDirectory(root + "/My");
+            for (int i = 0; i < 2; i++)
+            {
+                CertificateRequest request = new CertificateRequest("CN=x", ECDsa.Create(), HashAlgorithmName.SHA256);
+                made[i] = request.CreateSelfSigned(DateTimeOffset.Now, DateTimeOffset.Now).RawData;
+                File.WriteAllBytes(root + "/My/" + names[i] + ".cer", made[i]);
+            }
             return made;
         }
 
         [Fact]
         public void InitNullKeepsEveryCertificateInNameOrder()
         {
-            X509Certificate2[] made = MakeStore("theta", "alpha");
+            byte[][] made = MakeStore();
             MyCerts certs = new MyCerts();
 
             Assert.Equal(2, certs.Init(null));
-            Assert.Equal(made[1].RawData, certs[0].GetRawCertData());
-            Assert.Equal(made[0].RawData, certs[1].GetRawCertData());
+            Assert.Equal(made[1], certs[0].GetRawCertData());
+            Assert.Equal(made[0], certs[1].GetRawCertData());
             Assert.Null(certs[2]);
             Assert.Null(certs[-1]);
         }
@@ -48,23 +49,23 @@ namespace Print2PDF
         [Fact]
         public void InitThumbprintKeepsOnlyTheMatchingCertificate()
         {
-            X509Certificate2[] made = MakeStore("alpha", "beta");
+            byte[][] made = MakeStore();
             MyCerts certs = new MyCerts();
 
-            Assert.Equal(1, certs.Init(made[1].GetCertHash()));
-            Assert.Equal(made[1].RawData, certs[0].GetRawCertData());
+            Assert.Equal(1, certs.Init(SHA1.HashData(made[0])));
+            Assert.Equal(made[0], certs[0].GetRawCertData());
             Assert.Equal(0, new MyCerts().Init(new byte[20]));
         }
 
         [Fact]
         public void LaterInitGoesInFrontAndAStoreThatCannotOpenKeepsTheCount()
         {
-            X509Certificate2[] made = MakeStore("alpha", "beta");
+            byte[][] made = MakeStore();
             MyCerts certs = new MyCerts();
 
             certs.Init(null);
-            Assert.Equal(3, certs.Init(made[1].GetCertHash()));
-            Assert.Equal(made[1].RawData, certs[0].GetRawCertData());
+            Assert.Equal(3, certs.Init(SHA1.HashData(made[0])));
+            Assert.Equal(made[0], certs[0].GetRawCertData());
             setenv("CERT_STORES", Directory.CreateTempSubdirectory().FullName, 1);
             Assert.Equal(3, certs.Init(null));
         }
