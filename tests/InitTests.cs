@@ -14,8 +14,7 @@ namespace Print2PDF
         [DllImport("libc")]
         private static extern int setenv(string name, string value, int overwrite);
 
-        // Points CERT_STORES at a new folder whose "My" holds two new certificates: theta, then alpha
-        // (first in name order).
+        // Points CERT_STORES at a new "My" store of two new certificates: theta, then alpha.
         private static byte[][] MakeStore()
         {
             string root = Directory.CreateTempSubdirectory().FullName;
