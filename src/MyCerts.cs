@@ -19,9 +19,9 @@ namespace Print2PDF
         [DllImport("CRYPT32", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "CertOpenStore" )]
         public static extern IntPtr CertOpenStore(int storeProvider, int encodingType, int hcryptProv, int flags, string pvPara);
         [DllImport("CRYPT32", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "CertEnumCertificatesInStore")]
-        public static extern IntPtr CertEnumCertificatesInStore(IntPtr storeProvider, IntPtr prevCertContext);
+        public static extern IntPtr CertEnumCertificatesInStore(IntPtr hStore, IntPtr prevCertContext);
         [DllImport("CRYPT32", SetLastError = true, CharSet = CharSet.Unicode, EntryPoint = "CertCloseStore")]
-        public static extern bool CertCloseStore(IntPtr storeProvider, int flags);
+        public static extern bool CertCloseStore(IntPtr hStore, int flags);
         [DllImport("kernel32.dll", SetLastError = true)]
         public static extern uint GetLastError();
 
