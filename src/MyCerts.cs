@@ -72,10 +72,10 @@ namespace Print2PDF
                 {
                     X509Certificate x509 = new X509Certificate(cert);
 
-                    byte[] Hashes = x509.GetCertHash();
+                    byte[] certHash = x509.GetCertHash();
                     // A null hash keeps every certificate; otherwise only the one whose thumbprint
                     // bytes match exactly is kept.
-                    if ((Hash == null) || CompareHash(Hashes, Hash))
+                    if ((Hash == null) || CompareHash(certHash, Hash))
                     {
                         // i restarts at zero on each call, so certificates from a later call go in
                         // front of ones already held.
